@@ -1,0 +1,76 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Resources;
+using System.Threading;
+using MWin = System.Windows;
+using MIn = System.Windows.Input;
+using MCont = System.Windows.Controls;
+using MMed = System.Windows.Media;
+using MMedImg = System.Windows.Media.Imaging;
+
+namespace XamlView
+{
+    /// <summary>
+    /// Loads cursors and images by name from the assembly's Resources.
+    /// </summary>
+    class ResourcesWPF
+    {
+        internal ResourcesWPF()
+        {
+            m_resourceManager = new ResourceManager("XamlView.Properties.Resources", typeof(ResourcesWPF).Assembly);
+        }
+
+        public MIn.Cursor GetCursor(string name)
+        {
+            // Cursor resources are stored as byte arrays. An unknown name yields null, and the
+            // MemoryStream constructor throws.
+            byte[] bytes = (byte[])m_resourceManager.GetObject(name, System.Threading.Thread.CurrentThread.CurrentUICulture);
+            System.IO.MemoryStream s = new System.IO.MemoryStream(bytes);
+            MIn.Cursor cur = new System.Windows.Input.Cursor(s);
+            return cur;
+        }
+
+        public MMed.ImageSource GetImageSource(string name)
+        {
+            // Image resources here are expected as streams.
+            System.IO.Stream bytes = (System.IO.Stream)m_resourceManager.GetObject(name, System.Threading.Thread.CurrentThread.CurrentUICulture);
+            MMedImg.BitmapImage img = new MMedImg.BitmapImage();
+            img.BeginInit();
+            img.StreamSource = bytes;
+            img.EndInit();
+
+            // Freezing makes the image read-only and usable from other threads.
+            img.Freeze();
+
+            return img;
+        }
+
+        public MCont.Image GetImage(string name)
+        {
+            return GetImage(name, System.Drawing.Color.White);
+        }
+
+        public MCont.Image GetImage(string name, System.Drawing.Color transparentColor)
+        {
+            System.Drawing.Bitmap bmp = (System.Drawing.Bitmap)m_resourceManager.GetObject(name);
+            // The transparent colour is white unless the caller names one.
+            bmp.MakeTransparent(transparentColor);
+            IntPtr handle = bmp.GetHbitmap();
+
+            MWin.Int32Rect rect = new MWin.Int32Rect(0, 0, bmp.Width, bmp.Height);
+            // The GDI bitmap goes through an HBITMAP because WPF cannot use System.Drawing images
+            // directly.
+            MMedImg.BitmapSource bitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, rect, MMedImg.BitmapSizeOptions.FromEmptyOptions());
+
+            MCont.Image img = new MCont.Image();
+            img.Source = bitmap;
+            img.Stretch = System.Windows.Media.Stretch.None;
+
+            return img;
+        }
+
+        private ResourceManager m_resourceManager;
+    }
+} // End of namespace
