@@ -644,8 +644,8 @@ namespace XamlView
 
                 if (viewWidth <= viewHeight)
                 {
-                    //Horizontal
-                    maxAngle = fov * DEG_TO_RADS;
+                    //Horizontal: half of the field of view
+                    maxAngle = fov * DEG_TO_RADS / 2;
                 }
                 else
                 {

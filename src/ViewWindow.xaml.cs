@@ -295,8 +295,31 @@ namespace XamlView
             UpdateCameraUI();
         }
 
+        /// <summary>
+        /// Shows the position, look-at point and up direction of the 3D scene's camera in the
+        /// status bar, or clears them without a 3D scene.
+        /// </summary>
         internal void UpdateCameraUI()
         {
+            ProjectionCamera camera = null;
+            if (vpuViewPortUI.ChildViewPort != null)
+            {
+                camera = vpuViewPortUI.ChildViewPort.Camera as ProjectionCamera;
+            }
+            if (camera != null)
+            {
+                lblCameraPos.Text = "Position: " + FormatPoint3D(camera.Position);
+                // The look-at point is the one CameraManip orbits about.
+                lblCameraLookAt.Text = "Look At: " +
+                    FormatPoint3D(camera.Position + camera.LookDirection);
+                lblCameraUpDir.Text = "Up: " + FormatVector3D(camera.UpDirection);
+            }
+            else
+            {
+                lblCameraPos.Text = "";
+                lblCameraLookAt.Text = "";
+                lblCameraUpDir.Text = "";
+            }
         }
         #endregion
         #region Event Handlers

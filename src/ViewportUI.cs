@@ -635,7 +635,7 @@ namespace XamlView
         /// </summary>
         private void NormaliseViewportSize()
         {
-            if (m_dblSourceViewportWidth != 0 || m_dblSourceViewportWidth != 0)
+            if (m_dblSourceViewportWidth != 0 || m_dblSourceViewportHeight != 0)
             {
                 if (m_dblSourceViewportWidth < this.ActualWidth)
                 {
