@@ -330,6 +330,9 @@ namespace XamlView
         {
             // Load saved size of Hierarchy Tree View.
             LoadTreeViewSize();
+            // Apply the saved Hierarchy setting to the menu and the tree.
+            mnuViewHierarchy.IsChecked = Options.ViewHierarchy;
+            UpdateHierarchyVisible();
             // Resize the current times box.
             SetCurrentTimeSize();
             // Reset the animation combo box.
@@ -1476,6 +1479,10 @@ namespace XamlView
         /// </summary>
         private bool DoesModelVisual3DContainLight(ModelVisual3D model)
         {
+            if (model.Content is Light)
+            {
+                return (true);
+            }
             if (model.Content is Model3DGroup)
             {
                 Model3DGroup modelGroup = (Model3DGroup)model.Content;
@@ -2470,7 +2477,8 @@ namespace XamlView
                 if (targetObject is ModelVisual3D)
                 {
                     ModelVisual3D visual3D = (ModelVisual3D)targetObject;
-                    return (visual3D.Content.Bounds);
+                    // A visual without content (as in wireframe mode) has no bounds.
+                    return (visual3D.Content != null ? visual3D.Content.Bounds : Rect3D.Empty);
                 }
                 else if (targetObject is GeometryModel3D)
                 {

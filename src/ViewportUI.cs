@@ -348,9 +348,12 @@ namespace XamlView
             // Esc - key to end interactive tool use (escape)
             if (this.IsMouseCaptured && args.KeyboardDevice.IsKeyDown(Key.Escape))
             {
-                // The orbit is cancelled, then the normal mouse-up path ends the tool and releases
-                // capture.
-                m_cameraManip.OrbitCameraCancel();
+                // With a viewport the orbit is cancelled, then the normal mouse-up path ends the
+                // tool and releases capture.
+                if (m_childViewPort != null)
+                {
+                    m_cameraManip.OrbitCameraCancel();
+                }
                 this.OnMouseUp(this, null);
             }
         }
