@@ -71,21 +71,22 @@ namespace XamlView {
           IFrameworkInputElement frm = (IFrameworkInputElement)m_objTarget;
           idString = frm.Name;
         } else {
+          // A null value gives "", and a value that is not a string gives its text.
           PropertyInfo prop = tx.GetProperty("Name");
           if (prop != null) {
-            idString = (string)prop.GetValue(m_objTarget, null);
+            idString = Convert.ToString(prop.GetValue(m_objTarget, null));
           } else {
             prop = tx.GetProperty("Key");
             if (prop != null) {
-              idString = (string)prop.GetValue(m_objTarget, null);
+              idString = Convert.ToString(prop.GetValue(m_objTarget, null));
             } else {
               prop = tx.GetProperty("ID");
               if (prop != null) {
-                idString = (string)prop.GetValue(m_objTarget, null);
+                idString = Convert.ToString(prop.GetValue(m_objTarget, null));
               } else {
                 prop = tx.GetProperty("Text");
                 if (prop != null) {
-                  idString  = (string)prop.GetValue(m_objTarget, null);
+                  idString  = Convert.ToString(prop.GetValue(m_objTarget, null));
                 }
               }
             }

@@ -34,8 +34,20 @@ namespace XamlView
 
         public MMed.ImageSource GetImageSource(string name)
         {
-            // Image resources here are expected as streams.
-            System.IO.Stream bytes = (System.IO.Stream)m_resourceManager.GetObject(name, System.Threading.Thread.CurrentThread.CurrentUICulture);
+            // Image resources come as streams, byte arrays or bitmaps; the last two are read
+            // through a memory stream.
+            object resource = m_resourceManager.GetObject(name, System.Threading.Thread.CurrentThread.CurrentUICulture);
+            System.IO.Stream bytes = resource as System.IO.Stream;
+            if (resource is byte[])
+            {
+                bytes = new System.IO.MemoryStream((byte[])resource);
+            }
+            else if (resource is Bitmap)
+            {
+                bytes = new System.IO.MemoryStream();
+                ((Bitmap)resource).Save(bytes, System.Drawing.Imaging.ImageFormat.Png);
+                bytes.Position = 0;
+            }
             MMedImg.BitmapImage img = new MMedImg.BitmapImage();
             img.BeginInit();
             img.StreamSource = bytes;
@@ -63,6 +75,9 @@ namespace XamlView
             // The GDI bitmap goes through an HBITMAP because WPF cannot use System.Drawing images
             // directly.
             MMedImg.BitmapSource bitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, rect, MMedImg.BitmapSizeOptions.FromEmptyOptions());
+            // The BitmapSource holds its own copy, so the GDI handle and bitmap are released.
+            DeleteObject(handle);
+            bmp.Dispose();
 
             MCont.Image img = new MCont.Image();
             img.Source = bitmap;
@@ -70,6 +85,9 @@ namespace XamlView
 
             return img;
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private ResourceManager m_resourceManager;
     }

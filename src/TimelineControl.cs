@@ -249,9 +249,10 @@ namespace XamlView
                 }
             }
 
-            // Duration is never null, so .Value holds. A 4 s animation at 100 pixels per second
-            // gives 4 * 100 + 18 = 418.
-            m_dblRulerWidth = m_dblPelsPerSec * Duration.Value.TotalSeconds + GRID_HEIGHT;
+            // Duration is never null, so .Value holds. Positions count from time zero, so the
+            // start is added: a 4 s animation from zero at 100 pixels per second gives
+            // 4 * 100 + 18 = 418.
+            m_dblRulerWidth = m_dblPelsPerSec * (Duration.Value + m_timeStart.GetValueOrDefault()).TotalSeconds + GRID_HEIGHT;
 
             RecalcLayout(bRepaint);
         }
@@ -303,10 +304,10 @@ namespace XamlView
                         {
                             BooleanKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
                             // Without a fixed Duration, the length is the KeyTime of the last
-                            // frame in the collection minus BeginTime. A null BeginTime makes the
-                            // result null, which becomes zero below. The same rule repeats for
-                            // each key-frame type.
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            // frame in the collection, as key times count from BeginTime. A
+                            // uniform, paced or percent KeyTime has no TimeSpan and leaves the
+                            // length unknown. The same rule repeats for each key-frame type.
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is ByteAnimationUsingKeyFrames)
@@ -315,7 +316,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             ByteKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is CharAnimationUsingKeyFrames)
@@ -324,7 +325,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             CharKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is ColorAnimationUsingKeyFrames)
@@ -333,7 +334,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             ColorKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is DecimalAnimationUsingKeyFrames)
@@ -342,7 +343,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             DecimalKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is DoubleAnimationUsingKeyFrames)
@@ -351,7 +352,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             DoubleKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is Int16AnimationUsingKeyFrames)
@@ -360,7 +361,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             Int16KeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is Int32AnimationUsingKeyFrames)
@@ -369,7 +370,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             Int32KeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is Int64AnimationUsingKeyFrames)
@@ -378,7 +379,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             Int64KeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is MatrixAnimationUsingKeyFrames)
@@ -387,7 +388,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             MatrixKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is ObjectAnimationUsingKeyFrames)
@@ -396,7 +397,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             ObjectKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is Point3DAnimationUsingKeyFrames)
@@ -405,7 +406,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             Point3DKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is PointAnimationUsingKeyFrames)
@@ -414,7 +415,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             PointKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is QuaternionAnimationUsingKeyFrames)
@@ -423,7 +424,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             QuaternionKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is RectAnimationUsingKeyFrames)
@@ -432,7 +433,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             RectKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is Rotation3DAnimationUsingKeyFrames)
@@ -441,7 +442,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             Rotation3DKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is SingleAnimationUsingKeyFrames)
@@ -450,7 +451,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             SingleKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is SizeAnimationUsingKeyFrames)
@@ -459,7 +460,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             SizeKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is StringAnimationUsingKeyFrames)
@@ -468,7 +469,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             StringKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is Vector3DAnimationUsingKeyFrames)
@@ -477,7 +478,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             Vector3DKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
                     else if (timeline is VectorAnimationUsingKeyFrames)
@@ -486,7 +487,7 @@ namespace XamlView
                         if (animation.KeyFrames.Count > 0)
                         {
                             VectorKeyFrame keyFrame = animation.KeyFrames[animation.KeyFrames.Count - 1];
-                            timeComplete = keyFrame.KeyTime.TimeSpan - animation.BeginTime;
+                            if (keyFrame.KeyTime.Type == KeyTimeType.TimeSpan) timeComplete = keyFrame.KeyTime.TimeSpan;
                         }
                     }
 

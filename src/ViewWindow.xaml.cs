@@ -777,10 +777,12 @@ namespace XamlView
             }
             else
             {
-                // Stop current storyboard.
+                // Stop current storyboard and drop its time event.
                 if (tmlTimeLine.Storyboard != null)
                 {
                     tmlTimeLine.Storyboard.Stop(m_storyboardContainer);
+                    tmlTimeLine.Storyboard.CurrentTimeInvalidated
+                        -= OnCurrentTimeInvalidatedActiveStoryboard;
                 }
                 // Save the storyboard container (keep scene root).
                 tmlTimeLine.StoryboardContainer = m_storyboardContainer;
@@ -996,6 +998,8 @@ namespace XamlView
                 if (tmlTimeLine.Storyboard != null)
                 {
                     tmlTimeLine.Storyboard.Stop(m_storyboardContainer);
+                    tmlTimeLine.Storyboard.CurrentTimeInvalidated
+                        -= OnCurrentTimeInvalidatedActiveStoryboard;
                     tmlTimeLine.Storyboard = null;
                 }
                 m_listStoryboards.Clear();
@@ -1024,9 +1028,10 @@ namespace XamlView
             // Load Xaml from file.
             bool bLoadSuccess = false;
             object rootElement = null;
+            XmlTextReader textReader = null;
             try
             {
-                XmlTextReader textReader = new XmlTextReader(Filename);
+                textReader = new XmlTextReader(Filename);
                 // Do not resolve external entities.
                 textReader.XmlResolver = null;
                 // Use Xaml loader, not System toplevel XmlReader.
@@ -1039,6 +1044,11 @@ namespace XamlView
                 ShowError("The file '" + Filename +
                     "' does not appear to contain well formed Xaml and could not be loaded." +
                     "\n\n(" + e.Message + ")");
+            }
+            finally
+            {
+                // Release the file, loaded or not.
+                if (textReader != null) textReader.Close();
             }
 
             // Complete and dispose of extra message pump.
@@ -1155,8 +1165,9 @@ namespace XamlView
 
         public void OnTimerMessagePump(object stateInfo)
         {
-            // Rely handling of message queue to background time service.
-            PumpMessages(true);
+            // The timer calls from a pool thread, so the pump is handed to the UI thread that
+            // owns the controls.
+            Dispatcher.BeginInvoke(new Action<bool>(PumpMessages), true);
         }
 
         /// <summary>

@@ -604,7 +604,8 @@ namespace XamlView
                         if (child is ModelVisual3D)
                         {
                             ModelVisual3D model = (ModelVisual3D)child;
-                            bounds.Union(model.Content.Bounds);
+                            // A visual without content, as the model hidden in wireframe mode, adds nothing.
+                            if (model.Content != null) bounds.Union(model.Content.Bounds);
                         }
                     }
                 }
