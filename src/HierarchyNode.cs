@@ -13,7 +13,7 @@ namespace XamlView {
     private object          m_objTarget;            // an UIElement object
     private IList           m_listTargetChildren;   // list of the target's children
     private object          m_objTargetChild;       // the target's single child
-    private bool            m_bExpandedOnce;        // HaSierarchyNode has expanded at least once
+    private bool            m_bExpandedOnce;        // HierarchyNode has expanded at least once
 
     internal HierarchyNode(ViewWindow wndOwner, object NodeTarget, bool IsRoot) {
       m_wndOwner = wndOwner;
