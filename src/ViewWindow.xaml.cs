@@ -1828,9 +1828,9 @@ namespace XamlView
                 // Check all the animations within.
                 if (timeline is BooleanAnimationUsingKeyFrames)
                 {
-                    BooleanAnimationUsingKeyFrames key2Frames =
+                    BooleanAnimationUsingKeyFrames keyFrames =
                         (BooleanAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1838,9 +1838,9 @@ namespace XamlView
                 }
                 else if (timeline is ByteAnimationUsingKeyFrames)
                 {
-                    ByteAnimationUsingKeyFrames key2Frames =
+                    ByteAnimationUsingKeyFrames keyFrames =
                         (ByteAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1848,9 +1848,9 @@ namespace XamlView
                 }
                 else if (timeline is CharAnimationUsingKeyFrames)
                 {
-                    CharAnimationUsingKeyFrames key2Frames =
+                    CharAnimationUsingKeyFrames keyFrames =
                         (CharAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1858,9 +1858,9 @@ namespace XamlView
                 }
                 else if (timeline is ColorAnimationUsingKeyFrames)
                 {
-                    ColorAnimationUsingKeyFrames key2Frames =
+                    ColorAnimationUsingKeyFrames keyFrames =
                         (ColorAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1868,9 +1868,9 @@ namespace XamlView
                 }
                 else if (timeline is DecimalAnimationUsingKeyFrames)
                 {
-                    DecimalAnimationUsingKeyFrames key2Frames =
+                    DecimalAnimationUsingKeyFrames keyFrames =
                         (DecimalAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1878,9 +1878,9 @@ namespace XamlView
                 }
                 else if (timeline is DoubleAnimationUsingKeyFrames)
                 {
-                    DoubleAnimationUsingKeyFrames key2Frames =
+                    DoubleAnimationUsingKeyFrames keyFrames =
                         (DoubleAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1888,9 +1888,9 @@ namespace XamlView
                 }
                 else if (timeline is Int16AnimationUsingKeyFrames)
                 {
-                    Int16AnimationUsingKeyFrames key2Frames =
+                    Int16AnimationUsingKeyFrames keyFrames =
                         (Int16AnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1898,9 +1898,9 @@ namespace XamlView
                 }
                 else if (timeline is Int32AnimationUsingKeyFrames)
                 {
-                    Int32AnimationUsingKeyFrames key2Frames =
+                    Int32AnimationUsingKeyFrames keyFrames =
                         (Int32AnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1908,9 +1908,9 @@ namespace XamlView
                 }
                 else if (timeline is Int64AnimationUsingKeyFrames)
                 {
-                    Int64AnimationUsingKeyFrames key2Frames =
+                    Int64AnimationUsingKeyFrames keyFrames =
                         (Int64AnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1918,9 +1918,9 @@ namespace XamlView
                 }
                 else if (timeline is MatrixAnimationUsingKeyFrames)
                 {
-                    MatrixAnimationUsingKeyFrames key2Frames =
+                    MatrixAnimationUsingKeyFrames keyFrames =
                         (MatrixAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1928,9 +1928,9 @@ namespace XamlView
                 }
                 else if (timeline is ObjectAnimationUsingKeyFrames)
                 {
-                    ObjectAnimationUsingKeyFrames key2Frames =
+                    ObjectAnimationUsingKeyFrames keyFrames =
                         (ObjectAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1938,9 +1938,9 @@ namespace XamlView
                 }
                 else if (timeline is Point3DAnimationUsingKeyFrames)
                 {
-                    Point3DAnimationUsingKeyFrames key2Frames =
+                    Point3DAnimationUsingKeyFrames keyFrames =
                         (Point3DAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1948,9 +1948,9 @@ namespace XamlView
                 }
                 else if (timeline is PointAnimationUsingKeyFrames)
                 {
-                    PointAnimationUsingKeyFrames key2Frames =
+                    PointAnimationUsingKeyFrames keyFrames =
                         (PointAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1958,9 +1958,9 @@ namespace XamlView
                 }
                 else if (timeline is QuaternionAnimationUsingKeyFrames)
                 {
-                    QuaternionAnimationUsingKeyFrames key2Frames =
+                    QuaternionAnimationUsingKeyFrames keyFrames =
                         (QuaternionAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1968,9 +1968,9 @@ namespace XamlView
                 }
                 else if (timeline is RectAnimationUsingKeyFrames)
                 {
-                    RectAnimationUsingKeyFrames key2Frames =
+                    RectAnimationUsingKeyFrames keyFrames =
                         (RectAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1978,9 +1978,9 @@ namespace XamlView
                 }
                 else if (timeline is Rotation3DAnimationUsingKeyFrames)
                 {
-                    Rotation3DAnimationUsingKeyFrames key2Frames =
+                    Rotation3DAnimationUsingKeyFrames keyFrames =
                         (Rotation3DAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1988,9 +1988,9 @@ namespace XamlView
                 }
                 else if (timeline is SingleAnimationUsingKeyFrames)
                 {
-                    SingleAnimationUsingKeyFrames key2Frames =
+                    SingleAnimationUsingKeyFrames keyFrames =
                         (SingleAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -1998,9 +1998,9 @@ namespace XamlView
                 }
                 else if (timeline is SizeAnimationUsingKeyFrames)
                 {
-                    SizeAnimationUsingKeyFrames key2Frames =
+                    SizeAnimationUsingKeyFrames keyFrames =
                         (SizeAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2008,9 +2008,9 @@ namespace XamlView
                 }
                 else if (timeline is StringAnimationUsingKeyFrames)
                 {
-                    StringAnimationUsingKeyFrames key2Frames =
+                    StringAnimationUsingKeyFrames keyFrames =
                         (StringAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2018,9 +2018,9 @@ namespace XamlView
                 }
                 else if (timeline is Vector3DAnimationUsingKeyFrames)
                 {
-                    Vector3DAnimationUsingKeyFrames key2Frames =
+                    Vector3DAnimationUsingKeyFrames keyFrames =
                         (Vector3DAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2028,9 +2028,9 @@ namespace XamlView
                 }
                 else if (timeline is VectorAnimationUsingKeyFrames)
                 {
-                    VectorAnimationUsingKeyFrames key2Frames =
+                    VectorAnimationUsingKeyFrames keyFrames =
                         (VectorAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2067,9 +2067,9 @@ namespace XamlView
                 // Check all the animations within.
                 if (timeline is BooleanAnimationUsingKeyFrames)
                 {
-                    BooleanAnimationUsingKeyFrames key2Frames =
+                    BooleanAnimationUsingKeyFrames keyFrames =
                         (BooleanAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2077,9 +2077,9 @@ namespace XamlView
                 }
                 else if (timeline is ByteAnimationUsingKeyFrames)
                 {
-                    ByteAnimationUsingKeyFrames key2Frames =
+                    ByteAnimationUsingKeyFrames keyFrames =
                         (ByteAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2087,9 +2087,9 @@ namespace XamlView
                 }
                 else if (timeline is CharAnimationUsingKeyFrames)
                 {
-                    CharAnimationUsingKeyFrames key2Frames =
+                    CharAnimationUsingKeyFrames keyFrames =
                         (CharAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2097,9 +2097,9 @@ namespace XamlView
                 }
                 else if (timeline is ColorAnimationUsingKeyFrames)
                 {
-                    ColorAnimationUsingKeyFrames key2Frames =
+                    ColorAnimationUsingKeyFrames keyFrames =
                         (ColorAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2107,9 +2107,9 @@ namespace XamlView
                 }
                 else if (timeline is DecimalAnimationUsingKeyFrames)
                 {
-                    DecimalAnimationUsingKeyFrames key2Frames =
+                    DecimalAnimationUsingKeyFrames keyFrames =
                         (DecimalAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2117,9 +2117,9 @@ namespace XamlView
                 }
                 else if (timeline is DoubleAnimationUsingKeyFrames)
                 {
-                    DoubleAnimationUsingKeyFrames key2Frames =
+                    DoubleAnimationUsingKeyFrames keyFrames =
                         (DoubleAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2127,9 +2127,9 @@ namespace XamlView
                 }
                 else if (timeline is Int16AnimationUsingKeyFrames)
                 {
-                    Int16AnimationUsingKeyFrames key2Frames =
+                    Int16AnimationUsingKeyFrames keyFrames =
                         (Int16AnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2137,9 +2137,9 @@ namespace XamlView
                 }
                 else if (timeline is Int32AnimationUsingKeyFrames)
                 {
-                    Int32AnimationUsingKeyFrames key2Frames =
+                    Int32AnimationUsingKeyFrames keyFrames =
                         (Int32AnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2147,9 +2147,9 @@ namespace XamlView
                 }
                 else if (timeline is Int64AnimationUsingKeyFrames)
                 {
-                    Int64AnimationUsingKeyFrames key2Frames =
+                    Int64AnimationUsingKeyFrames keyFrames =
                         (Int64AnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2157,9 +2157,9 @@ namespace XamlView
                 }
                 else if (timeline is MatrixAnimationUsingKeyFrames)
                 {
-                    MatrixAnimationUsingKeyFrames key2Frames =
+                    MatrixAnimationUsingKeyFrames keyFrames =
                         (MatrixAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2167,9 +2167,9 @@ namespace XamlView
                 }
                 else if (timeline is ObjectAnimationUsingKeyFrames)
                 {
-                    ObjectAnimationUsingKeyFrames key2Frames =
+                    ObjectAnimationUsingKeyFrames keyFrames =
                         (ObjectAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2177,9 +2177,9 @@ namespace XamlView
                 }
                 else if (timeline is Point3DAnimationUsingKeyFrames)
                 {
-                    Point3DAnimationUsingKeyFrames key2Frames =
+                    Point3DAnimationUsingKeyFrames keyFrames =
                         (Point3DAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2187,9 +2187,9 @@ namespace XamlView
                 }
                 else if (timeline is PointAnimationUsingKeyFrames)
                 {
-                    PointAnimationUsingKeyFrames key2Frames =
+                    PointAnimationUsingKeyFrames keyFrames =
                         (PointAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2197,9 +2197,9 @@ namespace XamlView
                 }
                 else if (timeline is QuaternionAnimationUsingKeyFrames)
                 {
-                    QuaternionAnimationUsingKeyFrames key2Frames =
+                    QuaternionAnimationUsingKeyFrames keyFrames =
                         (QuaternionAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2207,9 +2207,9 @@ namespace XamlView
                 }
                 else if (timeline is RectAnimationUsingKeyFrames)
                 {
-                    RectAnimationUsingKeyFrames key2Frames =
+                    RectAnimationUsingKeyFrames keyFrames =
                         (RectAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2217,9 +2217,9 @@ namespace XamlView
                 }
                 else if (timeline is Rotation3DAnimationUsingKeyFrames)
                 {
-                    Rotation3DAnimationUsingKeyFrames key2Frames =
+                    Rotation3DAnimationUsingKeyFrames keyFrames =
                         (Rotation3DAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2227,9 +2227,9 @@ namespace XamlView
                 }
                 else if (timeline is SingleAnimationUsingKeyFrames)
                 {
-                    SingleAnimationUsingKeyFrames key2Frames =
+                    SingleAnimationUsingKeyFrames keyFrames =
                         (SingleAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2237,9 +2237,9 @@ namespace XamlView
                 }
                 else if (timeline is SizeAnimationUsingKeyFrames)
                 {
-                    SizeAnimationUsingKeyFrames key2Frames =
+                    SizeAnimationUsingKeyFrames keyFrames =
                         (SizeAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2247,9 +2247,9 @@ namespace XamlView
                 }
                 else if (timeline is StringAnimationUsingKeyFrames)
                 {
-                    StringAnimationUsingKeyFrames key2Frames =
+                    StringAnimationUsingKeyFrames keyFrames =
                         (StringAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2257,9 +2257,9 @@ namespace XamlView
                 }
                 else if (timeline is Vector3DAnimationUsingKeyFrames)
                 {
-                    Vector3DAnimationUsingKeyFrames key2Frames =
+                    Vector3DAnimationUsingKeyFrames keyFrames =
                         (Vector3DAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
@@ -2267,9 +2267,9 @@ namespace XamlView
                 }
                 else if (timeline is VectorAnimationUsingKeyFrames)
                 {
-                    VectorAnimationUsingKeyFrames key2Frames =
+                    VectorAnimationUsingKeyFrames keyFrames =
                         (VectorAnimationUsingKeyFrames)timeline;
-                    if (key2Frames.KeyFrames.Count > 0)
+                    if (keyFrames.KeyFrames.Count > 0)
                     {
                         return (false);
                     }
