@@ -1202,11 +1202,11 @@ namespace XamlView
                     1000, 500);
 
                 // Load Xaml from file.
-                XmlDocument textReader = new XmlDocument();
+                XmlDocument xmlDocument = new XmlDocument();
                 // Do not resolve external entities.
-                textReader.XmlResolver = null;
+                xmlDocument.XmlResolver = null;
                 // Load the file.
-                textReader.Load(Filename);
+                xmlDocument.Load(Filename);
 
                 // Complete and dispose of extra message pump.
                 msgsTimer.Dispose();
@@ -1214,7 +1214,7 @@ namespace XamlView
 
                 m_eLoadStatus = LoadStatus.AnalysingXaml;
                 // Find any Name attributes in the Xml hierarchy.
-                LoadElementNames(textReader, listElementNames);
+                LoadElementNames(xmlDocument, listElementNames);
 
                 // Attempt to relist those element names in the current instance
                 // of the visual tree hierarchy.
