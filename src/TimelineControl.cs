@@ -133,7 +133,7 @@ namespace XamlView
                 // This reports zero rather than null while the span is unset, so callers can read
                 // .Value directly.
                 if (m_timeStart == null || m_timeEnd == null) return new TimeSpan(0);
-                return (TimeSpan)(m_timeEnd - m_timeStart);
+                return m_timeEnd - m_timeStart;
             }
         }
 
@@ -187,10 +187,10 @@ namespace XamlView
         // UIElement
         protected override Size MeasureOverride(Size constraint)
         {
-            Size desiredSize = new Size((double)0, (double)0);
+            Size desiredSize = new Size(0, 0);
 
             m_scrollBar.Measure(constraint);
-            desiredSize = (Size)m_scrollBar.DesiredSize;
+            desiredSize = m_scrollBar.DesiredSize;
             // Height is the scroll bar plus the label margin, the label height truncated to whole
             // pixels, and the grid strip. For example, a 17-pixel bar and 15-pixel text give 17 +
             // 10 + 15 + 18 = 60.
@@ -284,9 +284,6 @@ namespace XamlView
 
             if (m_storyBoard != null)
             {
-                // We need to know the longest duration
-                TimeSpan? timeLongestDuration = null;
-
                 foreach (Timeline timeline in m_storyBoard.Children)
                 {
                     // Get this timeline's complete duration from natural duration plus repeat count
@@ -500,12 +497,12 @@ namespace XamlView
                         // BeginTime may be null. The end is then null too, and the next timeline
                         // is treated as the first one again.
                         m_timeStart = timeline.BeginTime;
-                        m_timeEnd = m_timeStart + (TimeSpan)timeComplete;
+                        m_timeEnd = m_timeStart + timeComplete;
                     }
                     else
                     {
                         TimeSpan? timelineStart = timeline.BeginTime;
-                        TimeSpan? timelineEnd = timeline.BeginTime + (TimeSpan)timeComplete;
+                        TimeSpan? timelineEnd = timeline.BeginTime + timeComplete;
                         // A null operand makes the lifted comparison false, so min keeps
                         // timelineStart and max keeps m_timeEnd in that case.
                         m_timeStart = min(m_timeStart, timelineStart);
@@ -701,7 +698,7 @@ namespace XamlView
                 double dblMarginPosEndX = PosAtTime(EndTime);
                 // The hit area is narrowed to end at the animation's end position, so clicks past
                 // the end are ignored. Left is 0, so Width equals that position.
-                if (dblMarginPosEndX < rcBounds.Right) rcBounds.Width = (double)(rcBounds.Left + dblMarginPosEndX);
+                if (dblMarginPosEndX < rcBounds.Right) rcBounds.Width = rcBounds.Left + dblMarginPosEndX;
 
                 Point pointMousePosClient = mouseArgs.GetPosition(this);
                 // During a drag the point is clamped into the area, so dragging past either side
@@ -829,15 +826,15 @@ namespace XamlView
         /// <summary>
         /// Blank space left of time zero, in pixels.
         /// </summary>
-        private const double RULER_MARGIN = (double)9;
+        private const double RULER_MARGIN = 9;
         /// <summary>
         /// Height of the grid strip, which is also added to the ruler width.
         /// </summary>
-        private const double GRID_HEIGHT = (double)18;
+        private const double GRID_HEIGHT = 18;
         /// <summary>
         /// Gap above the tick labels, in pixels.
         /// </summary>
-        private const double TICK_TEXT_MARGIN = (double)10;
+        private const double TICK_TEXT_MARGIN = 10;
 
         private ViewWindow m_ownerWindow;
 
