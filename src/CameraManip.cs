@@ -100,8 +100,7 @@ namespace XamlView
             //axis is perp to 2 points
             Vector3D axis = new Vector3D(-delta3dPt.Y, delta3dPt.X, 0);
             axis.Normalize();
-            double angle = 0.0f;
-            angle = lenDelta3dPt * m_orbitSensitivity * 2.0 * Math.PI;
+            double angle = lenDelta3dPt * m_orbitSensitivity * 2.0 * Math.PI;
 
 
             //if ctrl hit in window, then rotate z axis
@@ -421,16 +420,10 @@ namespace XamlView
 
 				if (m_manipulatedCamera is PerspectiveCamera)
 				{
-                    double distDelta;
-
                     // Upward or leftward drag is positive and moves the eye back along the look
                     // direction. Example: distance 10, sensitivity 0.3, upward drag of 0.5 gives
                     // 1.5, so the distance becomes 11.5.
-                    distDelta  = dist * ZoomSensitivity * (delta3dPt.Y) + dist * -ZoomSensitivity * delta3dPt.X;
-
-                    double deltaDist;
-
-                    deltaDist = distDelta;
+                    double deltaDist = dist * ZoomSensitivity * (delta3dPt.Y) + dist * -ZoomSensitivity * delta3dPt.X;
 
 
                     // Keeps the new eye-to-pivot distance from dropping below the near plane.
