@@ -31,7 +31,7 @@ namespace XamlView
             {
                 bool? bRes = chkNoAsk.IsChecked;
                 // IsChecked is nullable, and an indeterminate (null) state counts as not checked.
-                return (bRes.GetValueOrDefault() == true) && (bRes == true);
+                return (bRes == true);
             }
         }
 

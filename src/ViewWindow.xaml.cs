@@ -388,7 +388,7 @@ namespace XamlView
             dlg.CheckFileExists = true;
             dlg.InitialDirectory = Options.DefaultPath;
             bool? bSetSuccess = dlg.ShowDialog(this);
-            if ((bSetSuccess == true) && bSetSuccess.HasValue)
+            if (bSetSuccess == true)
             {
                 // Load the scene.
                 LoadScene(dlg.FileName);
@@ -421,7 +421,7 @@ namespace XamlView
             dlg.CheckPathExists = true;
             dlg.OverwritePrompt = true;
             bool? bSetSuccess = dlg.ShowDialog(this);
-            if ((bSetSuccess == true) && bSetSuccess.HasValue)
+            if (bSetSuccess == true)
             {
                 // Determine which format was selected.
                 string strFormat = "";
