@@ -214,7 +214,7 @@ namespace XamlView
         {
             // Copy is offered only for exactly one existing file. Anything else shows the no-drop
             // cursor.
-            if (IsSingleFile(args) != null)
+            if (GetSingleFileName(args) != null)
             {
                 args.Effects = System.Windows.DragDropEffects.Copy;
             }
@@ -229,7 +229,7 @@ namespace XamlView
         {
             // The event is marked handled even when the drop is rejected.
             args.Handled = true;
-            String filename = IsSingleFile(args);
+            String filename = GetSingleFileName(args);
             if (filename == null)
             {
                 return;
@@ -520,7 +520,7 @@ namespace XamlView
         // Private functions
         //
 
-        private String IsSingleFile(System.Windows.DragEventArgs args)
+        private String GetSingleFileName(System.Windows.DragEventArgs args)
         {
             if (args.Data.GetDataPresent(DataFormats.FileDrop, true) == true)
             {
